@@ -13,12 +13,12 @@ namespace CalneZa {
                 Environment.SpecialFolder.LocalApplicationData), "Evritec", "Domashno"); }
         }
         /// <summary>
-        /// Compares two paths after normalising them; a trailing backslash and letter case are
+        /// Compares two paths after normalising them; a trailing separator and letter case are
         /// ignored, so "C:\A\" equals "c:\a".
         /// </summary>
         public static bool Same(string a, string b) {
-            string x = Path.GetFullPath(a).TrimEnd('\\');
-            return string.Equals(x, Path.GetFullPath(b).TrimEnd('\\'),
+            string x = Path.GetFullPath(a).TrimEnd(Path.DirectorySeparatorChar);
+            return string.Equals(x, Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar),
                 StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
@@ -29,7 +29,8 @@ namespace CalneZa {
             string full = Path.GetFullPath(root);
             // The prefix is built from the full temp path, so a relative or differently cased temp
             // path still matches.
-            string test = Path.GetFullPath(Path.GetTempPath()).TrimEnd('\\') + "\\AST-Domashno-test-";
+            string test = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) +
+                Path.DirectorySeparatorChar + "AST-Domashno-test-";
             if (!Same(full, Root) &&
                 !full.StartsWith(test, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("Невалидна папка за инсталација.");
@@ -46,7 +47,7 @@ namespace CalneZa {
             string full = Path.GetFullPath(Path.Combine(app, file));
             // Requires the resolved path to stay inside App plus a separator, so names such as
             // "..\x" or an "App2" sibling fail.
-            if (!full.StartsWith(app + "\\", StringComparison.OrdinalIgnoreCase))
+            if (!full.StartsWith(app + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("Невалидна патека.");
             return full;
         }

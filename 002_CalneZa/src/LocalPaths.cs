@@ -31,13 +31,13 @@ namespace CalneZa
         }
 
         /// <summary>
-        /// Compares full paths ignoring case and a trailing backslash, so "C:\A\" and "c:\a" count
+        /// Compares full paths ignoring case and a trailing separator, so "C:\A\" and "c:\a" count
         /// as the same folder.
         /// </summary>
         public static bool Same(string a, string b)
         {
-            var x = Path.GetFullPath(a).TrimEnd('\\');
-            var y = Path.GetFullPath(b).TrimEnd('\\');
+            var x = Path.GetFullPath(a).TrimEnd(Path.DirectorySeparatorChar);
+            var y = Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar);
             return string.Equals(x, y, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -48,7 +48,8 @@ namespace CalneZa
         public static void CheckRoot(string root)
         {
             var full = Path.GetFullPath(root);
-            var temp = Path.GetFullPath(Path.GetTempPath()).TrimEnd('\\') + "\\PELNELIN-Domashno-test-";
+            var temp = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar)
+                + Path.DirectorySeparatorChar + "PELNELIN-Domashno-test-";
             if (!Same(full, Root)
                 && !full.StartsWith(temp, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("Невалидна папка за инсталација.");
@@ -61,9 +62,9 @@ namespace CalneZa
                 throw new InvalidDataException("Непозната програмска датотека.");
             var app = Path.Combine(Path.GetFullPath(root), "App");
             var full = Path.GetFullPath(Path.Combine(app, file));
-            // Rejects a resolved path that leaves App; the trailing backslash stops a sibling such
+            // Rejects a resolved path that leaves App; the trailing separator stops a sibling such
             // as "App2" from passing the prefix test.
-            if (!full.StartsWith(app + "\\", StringComparison.OrdinalIgnoreCase))
+            if (!full.StartsWith(app + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("Невалидна патека.");
             return full;
         }
