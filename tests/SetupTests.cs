@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using CalneZa;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,9 +9,7 @@ namespace CalneZa.Tests
         [Fact]
         public void VerifyPassesOnTheBuiltInstaller()
         {
-            var info = new ProcessStartInfo(typeof(InstallerEngine).Assembly.Location, "/verify")
-                { UseShellExecute = false };
-            using (var setup = Process.Start(info))
+            using (var setup = Desktop.Start(typeof(InstallerEngine).Assembly.Location, "/verify"))
             {
                 Assert.True(setup.WaitForExit(60000));
                 Assert.Equal(0, setup.ExitCode);
