@@ -58,8 +58,8 @@ namespace CalneZa {
         public static void Atomic(string file, byte[] bytes) {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             string tmp = file + ".new-" + Guid.NewGuid().ToString("N");
-            File.WriteAllBytes(tmp, bytes);
             try {
+                File.WriteAllBytes(tmp, bytes);
                 if (File.Exists(file)) File.Replace(tmp, file, null); else File.Move(tmp, file);
             } finally { if (File.Exists(tmp)) File.Delete(tmp); }
         }

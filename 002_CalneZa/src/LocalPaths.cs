@@ -77,9 +77,9 @@ namespace CalneZa
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             var next = file + ".new-" + Guid.NewGuid().ToString("N");
-            File.WriteAllBytes(next, bytes);
             try
             {
+                File.WriteAllBytes(next, bytes);
                 // File.Replace needs an existing destination, so a fresh install uses Move
                 // instead.
                 if (File.Exists(file)) File.Replace(next, file, null);
@@ -87,7 +87,7 @@ namespace CalneZa
             }
             finally
             {
-                // Deletes the temp file only when Replace or Move threw and left it behind.
+                // Deletes the temp file only when the write, Replace or Move threw and left it behind.
                 if (File.Exists(next)) File.Delete(next);
             }
         }
