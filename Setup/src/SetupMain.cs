@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -92,7 +93,7 @@ namespace CalneZa
                 ForeColor = Color.White, FlatStyle = FlatStyle.Flat
             };
             Controls.Add(install);
-            install.Click += new EventHandler(DoInstall);
+            install.Click += DoInstall;
             AcceptButton = install;
         }
         /// <summary>
@@ -132,8 +133,8 @@ namespace CalneZa
                 // The program starts before the success message, so it may open behind that
                 // dialog.
                 if (launch.Checked)
-                    System.Diagnostics.Process.Start(
-                        new System.Diagnostics.ProcessStartInfo(
+                    Process.Start(
+                        new ProcessStartInfo(
                             LocalPaths.FileInApp(
                                 LocalPaths.Root, "Domashno.exe"))
                         { UseShellExecute = true });
