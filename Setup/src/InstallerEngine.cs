@@ -57,19 +57,19 @@ namespace CalneZa
         /// </summary>
         public static void Verify()
         {
-            var h = new Dictionary<string, string>();
-            var m = System.Text.Encoding.UTF8.GetString(Resource("DomashnoHashes"));
-            foreach (var line in m.Split(new[] { '\r', '\n' },
+            var hashes = new Dictionary<string, string>();
+            var manifest = System.Text.Encoding.UTF8.GetString(Resource("DomashnoHashes"));
+            foreach (var line in manifest.Split(new[] { '\r', '\n' },
                 StringSplitOptions.RemoveEmptyEntries))
             {
                 // Splits on every '=', so a name or value containing '=' is rejected as invalid.
-                var p = line.Split('=');
-                if (p.Length != 2)
+                var parts = line.Split('=');
+                if (parts.Length != 2)
                     throw new InvalidDataException("Невалиден манифест.");
-                h.Add(p[0], p[1]);
+                hashes.Add(parts[0], parts[1]);
             }
             foreach (var item in Payload.Values)
-                if (!h.ContainsKey(item) || Hash(Resource(item)) != h[item])
+                if (!hashes.ContainsKey(item) || Hash(Resource(item)) != hashes[item])
                     throw new InvalidDataException(
                         "Инсталаторот е оштетен. Преземете го повторно.");
         }
