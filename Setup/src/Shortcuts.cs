@@ -51,8 +51,6 @@ namespace CalneZa
     {
         public static string ReadTarget(string path)
         {
-            // ShellLinkObject is not declared in these files; the casts below need it to be the
-            // shell's link COM class.
             object link = new ShellLinkObject();
             try
             {
