@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 
 namespace CalneZa {
@@ -40,7 +41,7 @@ namespace CalneZa {
         public static string ReadTarget(string path) {
             object l = new ShellLinkObject();
             try {
-                ((System.Runtime.InteropServices.ComTypes.IPersistFile)l).Load(path, 0);
+                ((IPersistFile)l).Load(path, 0);
                 // 32768 characters covers the longest extended-length Windows path, so GetPath is
                 // not cut short.
                 StringBuilder sb = new StringBuilder(32768);
@@ -64,7 +65,7 @@ namespace CalneZa {
                 s.SetWorkingDirectory(Path.GetDirectoryName(target));
                 s.SetIconLocation(icon, 0);
                 s.SetDescription("Домашно — рецепти и идеи · Evritec Software Team");
-                ((System.Runtime.InteropServices.ComTypes.IPersistFile)l).Save(path, true);
+                ((IPersistFile)l).Save(path, true);
             }
             finally { Marshal.FinalReleaseComObject(l); }
         }
