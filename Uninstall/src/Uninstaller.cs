@@ -53,9 +53,8 @@ namespace CalneZa {
                 }
                 // The helper runs from temp with a random name because this exe cannot delete
                 // itself or its folder while running.
-                string temp = Path.GetTempPath(),
-                    cleanup = "AST-Domashno-cleanup-" + Guid.NewGuid().ToString("N") + ".exe";
-                string helper = Path.Combine(temp, cleanup);
+                string helper = Path.Combine(Path.GetTempPath(),
+                    "AST-Domashno-cleanup-" + Guid.NewGuid().ToString("N") + ".exe");
                 using (Stream source = Assembly.GetExecutingAssembly()
                         .GetManifestResourceStream("DomashnoCleanup"),
                     output = File.Create(helper))
