@@ -10,7 +10,7 @@ namespace CalneZa {
         [STAThread] static void Main() {
             Application.EnableVisualStyles();
             try {
-                string root = LocalPaths.Root, app = LocalPaths.FileInApp(root, "Domashno.exe");
+                string root = LocalPaths.Root, exe = LocalPaths.FileInApp(root, "Domashno.exe");
                 // Refuses to run unless this executable is the installed Uninstall.exe, so a copy
                 // elsewhere cannot remove the install.
                 if (!LocalPaths.Same(Assembly.GetExecutingAssembly().Location,
@@ -21,7 +21,7 @@ namespace CalneZa {
                     MessageBoxIcon.Question) != DialogResult.Yes) return;
                 // Files and shortcuts are touched only after the program is closed, so an unsaved
                 // recipe is not lost.
-                if (!LocalPaths.WaitUntilClosed(new[] { app })) return;
+                if (!LocalPaths.WaitUntilClosed(new[] { exe })) return;
                 string programs = Path.Combine(Environment.GetFolderPath(
                     Environment.SpecialFolder.Programs), "CalneZa");
                 string[] links = { Path.Combine(programs, "Домашно.lnk"),
@@ -29,7 +29,7 @@ namespace CalneZa {
                 // Deletes a shortcut only when it still points at this install's exe; shortcuts
                 // the user redirected elsewhere are kept.
                 foreach (string link in links)
-                    if (File.Exists(link) && LocalPaths.Same(Shortcuts.ReadTarget(link), app))
+                    if (File.Exists(link) && LocalPaths.Same(Shortcuts.ReadTarget(link), exe))
                         File.Delete(link);
                 // Removes the Start menu folder only when nothing else is left in it.
                 if (Directory.Exists(programs) &&
@@ -42,7 +42,7 @@ namespace CalneZa {
                     string command = key == null ? null : key.GetValue("") as string;
                     // The file-type registration is removed only when its open command still names
                     // this exe, so a newer or other handler keeps the association.
-                    if (command != null && command.IndexOf(app, StringComparison.OrdinalIgnoreCase) >= 0) {
+                    if (command != null && command.IndexOf(exe, StringComparison.OrdinalIgnoreCase) >= 0) {
                         Registry.CurrentUser.DeleteSubKeyTree(
                             @"Software\Classes\CalneZa.RecipePackage", false);
                         using (RegistryKey ext = Registry.CurrentUser.OpenSubKey(
